@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Exchange365WS;
+
+
+namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
+{
+    public class ExchangeCalendarService
+    {
+        public static IEnumerable<CalendarItemType> GetCalendarItems(string username,string password, DateTime from, DateTime to)
+        {
+            var netTcpBinding = new Uri("https://webmail.example/EWS/Exchange.asmx");
+            var clientBindingConfiguration = new BasicHttpBinding {Security = {Mode = BasicHttpSecurityMode.Transport, Transport = {ClientCredentialType = HttpClientCredentialType.Basic}}};
+            var endpointAddress = new EndpointAddress(netTcpBinding, new AddressHeader[0]);
+            var exchangeServicePortTypeClient = new ExchangeServicePortTypeClient(clientBindingConfiguration, endpointAddress);
+
+            exchangeServicePortTypeClient.ClientCredentials.UserName.UserName = username;
+            exchangeServicePortTypeClient.ClientCredentials.UserName.Password = password;
+
+            var calendarView = new CalendarViewType
+            {
+                StartDate = from,
+                EndDate = to,
+                MaxEntriesReturned = 100,
+                MaxEntriesReturnedSpecified = true
+            };
+
+            return GetCalendarItems(exchangeServicePortTypeClient, calendarView);
+        }
+
+        private static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient currentAccessWeb, CalendarViewType calendarView)
+        {
+            var findItemType = new FindItemType
+            {
+                ParentFolderIds = new BaseFolderIdType[1]
+                {
+                    new DistinguishedFolderIdType()
+                }
+            };
+
+            foreach (var parentFolderId in findItemType.ParentFolderIds)
+            {
+                ((DistinguishedFolderIdType)parentFolderId).Id = DistinguishedFolderIdNameType.calendar;
+            }
+
+            findItemType.Traversal = ItemQueryTraversalType.Shallow;
+            findItemType.ItemShape = new ItemResponseShapeType
+            {
+                BaseShape = DefaultShapeNamesType.AllProperties
+            };
+
+            findItemType.Item = calendarView;
+
+            var findItemRequest = new FindItemRequest(null, null, null, null, DateTimePrecisionType.Seconds, null, findItemType);
+
+            var findItemResponse = currentAccessWeb.FindItem(findItemRequest);
+
+            if (findItemResponse.FindItemResponse1.ResponseMessages.Items[0].ResponseClass != ResponseClassType.Success)
+            {
+                throw new Exception($"ErrorCode = {findItemResponse.FindItemResponse1.ResponseMessages.Items[0].ResponseCode}, ErrorMessageText = {findItemResponse.FindItemResponse1.ResponseMessages.Items[0].MessageText}");
+            }
+
+            var arrayOfRealItemsType = (ArrayOfRealItemsType)((FindItemResponseMessageType)findItemResponse.FindItemResponse1.ResponseMessages.Items[0]).RootFolder.Item;
+            return arrayOfRealItemsType.Items == null ? new CalendarItemType[0] : arrayOfRealItemsType.Items.Cast<CalendarItemType>();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.Resources;
+
+namespace ClientPlugins.Timelines.GoogleCalendar.Properties
+{
+  [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
+  [DebuggerNonUserCode]
+  internal class Resources
+  {
+    private static ResourceManager resourceMan;
+    private static CultureInfo resourceCulture;
+
+    internal Resources()
+    {
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal static ResourceManager Manager
+    {
+      get
+      {
+        if (ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan == null)
+          ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan = new ResourceManager(StringDecoder.GetString(37668), typeof (ClientPlugins.Timelines.GoogleCalendar.Properties.Resources).Assembly);
+        return ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan;
+      }
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal static CultureInfo Culture
+    {
+      get
+      {
+        return ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture;
+      }
+      set
+      {
+        ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture = value;
+      }
+    }
+
+    internal static Bitmap Image
+    {
+      get
+      {
+        return (Bitmap) ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.Manager.GetObject(StringDecoder.GetString(37752), ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture);
+      }
+    }
+  }
+}

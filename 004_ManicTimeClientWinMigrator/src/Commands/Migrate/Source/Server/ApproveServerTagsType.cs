@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
+{
+    public enum ApproveServerTagsType
+    {
+        None,
+        Warn,
+        Strict
+    }
+}

@@ -24,4 +24,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag
     {
         public List<SourceLastDurationKeyValuePair> LastTimerDurationList { get; set; }
     }
+
+    public class SourceLastDurationKeyValuePair
+    {
+        public string Key { get; set; }
+
+        public System.TimeSpan Value { get; set; }
+    }
 }

@@ -1,12 +1,14 @@
 // A console host for the tracker plug-ins: it loads each plug-in's registrator as the host would,
 // then asks every registered document retriever about the application given as arguments:
-// exe name, process name, window title, process id, window handle.
+// exe name, process name, window title, process id, window handle, and the address that the
+// stand-in browser window shows.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Finkit.ManicTime.Shared.Plugins;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using UIAComWrapper;
 
 var registry = new ServiceRegistry();
 var services = new object[] { registry };
@@ -33,19 +35,30 @@ var application = new ApplicationInfo
     ProcessId = args.Length > 3 ? int.Parse(args[3]) : null,
     WindowHandle = args.Length > 4 ? new IntPtr(long.Parse(args[4])) : null,
 };
-foreach (var retriever in registry.Resolve<IDocumentRetreiver>())
+if (args.Length > 5)
 {
-    string answer;
+    // The browser window's automation tree: its address bar lies under four panes and a group.
+    var addressBar = new AutomationElement(ControlType.Edit, "Address and search bar") { Value = args[5] };
+    AutomationElement.Register(application.WindowHandle.Value, new[] { ControlType.Group, ControlType.Pane, ControlType.Pane, ControlType.Pane, ControlType.Pane, ControlType.Pane }
+        .Aggregate(addressBar, (child, type) => new AutomationElement(type, args[2], child)));
+}
+
+foreach (var retriever in registry.Resolve<IDocumentRetreiver>())
+    Console.WriteLine($"{retriever.GetType().Name}: {Ask(() => retriever.GetDocument(application) is { } document
+        ? "document: " + string.Join(", ", typeof(DocumentInfo).GetProperties().Where(p => p.GetValue(document) != null).Select(p => $"{p.Name}={p.GetValue(document)}"))
+        : "no document")}");
+
+foreach (var provider in registry.Resolve<IApplicationStatusProvider>())
+    Console.WriteLine($"{provider.GetType().Name}: {Ask(() => provider.GetApplicationStatus(new ActiveProcess { ProcessExeName = args[0] }, application.WindowHandle ?? IntPtr.Zero)?.ToString() ?? "no status")}");
+
+static string Ask(Func<string> question)
+{
     try
     {
-        var document = retriever.GetDocument(application);
-        answer = document == null ? "no document" : "document: " + string.Join(", ", typeof(DocumentInfo).GetProperties()
-            .Where(p => p.GetValue(document) != null).Select(p => $"{p.Name}={p.GetValue(document)}"));
+        return question();
     }
     catch (Exception e)
     {
-        answer = "failed: " + e.Message;
+        return "failed: " + e.Message.Split('\n')[0];
     }
-
-    Console.WriteLine($"{retriever.GetType().Name}: {answer}");
 }

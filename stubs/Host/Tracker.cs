@@ -75,6 +75,26 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
             => application != null && application.ProcessId == _application.ProcessId && application.WindowHandle == _application.WindowHandle
                && (_option != DocumentCacheOption.MinuteCache || DateTime.UtcNow - _created < TimeSpan.FromMinutes(1));
     }
+
+    public enum ApplicationStatus { NormalProcessing, Idle }
+
+    public enum ApplicationStatusCacheOption { DontCache }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ApplicationStatusProviderAttribute : Attribute
+    {
+        public ApplicationStatusCacheOption ApplicationStatusCacheOption { get; set; }
+    }
+
+    public class ActiveProcess
+    {
+        public string ProcessExeName { get; set; }
+    }
+
+    public interface IApplicationStatusProvider
+    {
+        ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle);
+    }
 }
 
 namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking
@@ -99,29 +119,6 @@ namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTrack
     {
         bool TestRules(IntPtr windowHandle);
         DocumentInfo GetDocumentFromProcess(IntPtr windowHandle);
-    }
-}
-
-namespace ManicTime.Client.Tracker
-{
-    public enum ApplicationStatus { NormalProcessing, Idle }
-
-    public enum ApplicationStatusCacheOption { DontCache }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class ApplicationStatusProviderAttribute : Attribute
-    {
-        public ApplicationStatusCacheOption ApplicationStatusCacheOption { get; set; }
-    }
-
-    public class ActiveProcess
-    {
-        public string ProcessExeName { get; set; }
-    }
-
-    public interface IApplicationStatusProvider
-    {
-        ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle);
     }
 }
 

@@ -1,17 +1,20 @@
 // A console host for the tracker plug-ins: it loads each plug-in's registrator as the host would,
 // then asks every registered document retriever about the application given as arguments:
 // exe name, process name, window title, process id, window handle, and the address that the
-// stand-in browser window shows.
+// stand-in browser window shows. The plug-ins' settings, data and temporary folders are settings/,
+// data/ and temp/ under the current folder.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using UIAComWrapper;
 
 var registry = new ServiceRegistry();
-var services = new object[] { registry };
+var services = new object[] { registry, new GlobalAppSettings(Path.GetFullPath("data")), new PluginContext(Path.GetFullPath("settings"), Path.GetFullPath("temp")) };
 var registrators = Directory.GetFiles(AppContext.BaseDirectory, "Plugins.*.dll").OrderBy(f => f)
     .SelectMany(f => Assembly.LoadFrom(f).GetTypes()).Where(t => t.IsDefined(typeof(PluginAttribute)));
 foreach (var type in registrators)

@@ -25,6 +25,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         private string _updateInterval;
         private string _title;
         private List<OutlookCalendarModelItem> _outlookCalendars;
+        private const string DefaultUpdateInterval = "86400";
+        private const int DefaultUpdateIntervalInt = 86400;
 
         public string UpdateInterval
         {

@@ -106,6 +106,7 @@ namespace Finkit.ManicTime.Common
     public static class WebTopics
     {
         public const string HelpAddOutlookTimeline = "help/add-outlook-timeline";
+        public const string HelpAddExchangeTimeline = "help/add-exchange-timeline";
     }
 }
 
@@ -132,6 +133,40 @@ namespace Finkit.ManicTime.Common.Localization
         public const string plugins_outlookcalendar_wizard = nameof(plugins_outlookcalendar_wizard);
         public const string wizard_default_displayname_outlookcalendar = nameof(wizard_default_displayname_outlookcalendar);
         public const string new_timeline_name_outlookcalendar = nameof(new_timeline_name_outlookcalendar);
+    }
+}
+
+namespace Finkit.ManicTime.Client.Shared.Wpf
+{
+    public class DelegateCommand : System.Windows.Input.ICommand
+    {
+        private readonly Action _execute;
+
+        public DelegateCommand(Action execute) => _execute = execute;
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute { get; set; }
+
+        bool System.Windows.Input.ICommand.CanExecute(object parameter) => CanExecute;
+
+        public void Execute(object parameter) => _execute();
+    }
+}
+
+namespace Finkit.ManicTime.Shared
+{
+    /// <summary>A host service that the Exchange page is handed; the page calls none of its members.</summary>
+    public interface IPE
+    {
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Logging
+{
+    public static class ApplicationLog
+    {
+        public static void WriteError(Exception exception) => Console.Error.WriteLine("error: " + exception);
     }
 }
 

@@ -10,9 +10,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 {
     public class ExchangeCalendarService
     {
+        /// <summary>The EWS address; the setting EXCHANGE_EWS_URL points it elsewhere.</summary>
+        internal static Uri EwsAddress => new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_URL") ?? "https://webmail.example/EWS/Exchange.asmx");
+
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username,string password, DateTime from, DateTime to)
         {
-            var netTcpBinding = new Uri("https://webmail.example/EWS/Exchange.asmx");
+            var netTcpBinding = EwsAddress;
             var clientBindingConfiguration = new BasicHttpBinding {Security = {Mode = BasicHttpSecurityMode.Transport, Transport = {ClientCredentialType = HttpClientCredentialType.Basic}}};
             var endpointAddress = new EndpointAddress(netTcpBinding, new AddressHeader[0]);
             var exchangeServicePortTypeClient = new ExchangeServicePortTypeClient(clientBindingConfiguration, endpointAddress);
@@ -31,7 +34,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             return GetCalendarItems(exchangeServicePortTypeClient, calendarView);
         }
 
-        private static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient currentAccessWeb, CalendarViewType calendarView)
+        internal static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient currentAccessWeb, CalendarViewType calendarView)
         {
             var findItemType = new FindItemType
             {

@@ -2,29 +2,17 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Client.Shared.Wpf;
-using Oblatix.ManicTime.Common.Shared.Api.Shared;
-using Oblatix.ManicTime.Client.Shared.Wpf.Controls;
-using Oblatix.ManicTime.Client.Shared.Wpf.Controls.SystemErrorControls;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Present.Views.TimelineEditors;
-using Oblatix.ManicTime.Client.Shared.Wpf.Localizing;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Client.Shared.Wpf;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
 using ClientPlugins.Timelines.ExchangeCalendar.Properties;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.DataImport;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
@@ -148,6 +136,32 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 : ColorHelper.RgbValuesToColor(100, 50, 190);
         }
 
+        private void SaveTimeline()
+        {
+            var timeline = State.EditedTimeline == null
+                ? (ExchangeCalendarTimeline) _timelineFactory.Create(ExchangeCalendarTimelineType.Id, ExchangeCalendarTimelineType.Id)
+                : (ExchangeCalendarTimeline) State.EditedTimeline;
+            if (State.EditedTimeline == null)
+            {
+                timeline.SourceTypeName = ExchangeCalendarTimelineType.Id;
+            }
+
+            timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[TranslationKey.ExchangeCalendar] : Title;
+            timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+            timeline.Color = GetColor();
+            timeline.AccessToken = _credentials.Token;
+            timeline.RefreshToken = _credentials.RefreshToken;
+
+            if (State.EditedTimeline == null)
+            {
+                State.AddTimeline(timeline);
+            }
+            else
+            {
+                State.UpdateTimeline(timeline);
+            }
+        }
+
         public override WizardModel<TimelineEditorWizardState> GetNextPage()
         {
             return null;
@@ -167,6 +181,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                     if (IsAuthSuccess)
                     {
+                        SaveTimeline();
                         return true;
                     }
 

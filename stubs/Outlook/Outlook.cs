@@ -67,8 +67,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly List<MAPIFolder> _folders = new List<MAPIFolder>();
 
-        public int Count => _folders.Count;
-
         public MAPIFolder Add(string name, object type)
         {
             var folder = new MAPIFolder(name, type is OlDefaultFolders.olFolderCalendar ? OlItemType.olAppointmentItem : OlItemType.olMailItem);
@@ -82,8 +80,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class Items : IEnumerable
     {
         private readonly List<object> _saved = new List<object>();
-
-        public int Count => _saved.Count;
 
         /// <summary>A new item of this folder, which joins the folder when it is saved.</summary>
         public object Add(object type) => new AppointmentItem(this);

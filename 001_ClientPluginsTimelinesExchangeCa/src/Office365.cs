@@ -101,7 +101,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 request.Headers[HttpRequestHeader.Authorization] = "Bearer " + _credentials.Token;
                 OperationContext.Current.OutgoingMessageProperties[HttpRequestMessageProperty.Name] = request;
                 var calendarView = new CalendarViewType { StartDate = from, EndDate = to, MaxEntriesReturned = 100, MaxEntriesReturnedSpecified = true };
-                return (IEnumerable<CalendarItemType>)ExchangeCalendarService.GetCalendarItems(client, calendarView).ToList();
+                try
+                {
+                    var calendarItems = (IEnumerable<CalendarItemType>)ExchangeCalendarService.GetCalendarItems(client, calendarView).ToList();
+                    client.Close();
+                    return calendarItems;
+                }
+                catch
+                {
+                    client.Abort();
+                    throw;
+                }
             }
         });
     }

@@ -29,6 +29,6 @@ internal static class UrlHelper
             return null;
         }
 
-        return uri;
+        return null;
     }
 }

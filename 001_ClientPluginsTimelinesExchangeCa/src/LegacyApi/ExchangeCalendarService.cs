@@ -31,7 +31,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturnedSpecified = true
             };
 
-            return GetCalendarItems(exchangeServicePortTypeClient, calendarView);
+            try
+            {
+                var calendarItems = GetCalendarItems(exchangeServicePortTypeClient, calendarView);
+                exchangeServicePortTypeClient.Close();
+                return calendarItems;
+            }
+            catch
+            {
+                exchangeServicePortTypeClient.Abort();
+                throw;
+            }
         }
 
         internal static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient currentAccessWeb, CalendarViewType calendarView)

@@ -1,8 +1,8 @@
 /*
  * Builds the jump-list retriever, wraps it in the document retriever registered with the host, and
  * migrates the settings file from the data folder to the retriever's settings path. It then keeps
- * the retriever's enabled state in step with the app settings. The current snapshot is applied
- * once at the end, so the state is right before any change notification arrives.
+ * the retriever's enabled state in step with the app settings. A fresh snapshot is applied once at
+ * the end, after subscribing, so a change notified meanwhile is not overwritten by an older value.
  */
 using System;
 using System.IO;
@@ -41,7 +41,7 @@ namespace Plugins.CustomTitle
 
 			_settingsSubscription = appSettings.SafeSubscribe(HandleSettingsChanged);
 
-			HandleSettingsChanged(settingsSnapshot);
+			HandleSettingsChanged(appSettings.SafeGetSnapshot());
 		}
 
 		private void HandleSettingsChanged(IGlobalAppSettingsSnapshot settings)

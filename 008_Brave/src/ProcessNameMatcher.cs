@@ -3,7 +3,7 @@ using System.IO;
 
 internal static class ProcessNameMatcher
 {
-    public static bool j(string processExeName)
+    public static bool IsBrave(string processExeName)
         => string.Equals(processExeName, "brave.exe", StringComparison.OrdinalIgnoreCase);
 }
 

@@ -31,11 +31,10 @@ namespace Plugins.Brave
 
         public ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle)
         {
-			if (!ProcessNameMatcher.j(process.ProcessExeName))
+			if (!ProcessNameMatcher.IsBrave(process.ProcessExeName))
 				return null;
 
-            return new ApplicationStatus?
-				( CheckProcessMainWindow(windowHandle) ? ApplicationStatus.NormalProcessing : ApplicationStatus.Idle);
+            return CheckProcessMainWindow(windowHandle) ? ApplicationStatus.NormalProcessing : ApplicationStatus.Idle;
         }
 
 		private readonly BraveUserProfileAutomation automation = new BraveUserProfileAutomation();

@@ -20,6 +20,6 @@ namespace Plugins.Brave
         }
 
         private static bool PerformExpensiveCheck(string processExeName, int? processId, string windowTitle)
-            => ProcessNameMatcher.j(processExeName);
+            => ProcessNameMatcher.IsBrave(processExeName);
     }
 }

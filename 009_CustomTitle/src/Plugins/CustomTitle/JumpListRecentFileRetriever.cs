@@ -88,17 +88,17 @@ namespace Plugins.CustomTitle
 					RecentItem = recentItem,
 					AppId = Path.GetFileName(file.AutomaticDestination.SourceFile),
 				}))
-				.Where(_ => _.RecentItem.Path.Contains(id, StringComparison.OrdinalIgnoreCase))
-				.Select(_ =>
+				.Where(entry => entry.RecentItem.Path.Contains(id, StringComparison.OrdinalIgnoreCase))
+				.Select(entry =>
 				{
 					try
 					{
 						return new
 						{
-							_.RecentItem.Path,
-							Title = Path.GetFileName(_.RecentItem.Path),
-							Timestamp = _.RecentItem.LastModified,
-							_.AppId,
+							entry.RecentItem.Path,
+							Title = Path.GetFileName(entry.RecentItem.Path),
+							Timestamp = entry.RecentItem.LastModified,
+							entry.AppId,
 						};
 					}
 					catch (Exception)
@@ -106,10 +106,10 @@ namespace Plugins.CustomTitle
 						return null;
 					}
 				})
-				.Where(_ => _ != null)
-				.OrderByDescending(_ => _.Timestamp)
+				.Where(item => item != null)
+				.OrderByDescending(item => item.Timestamp)
 				.ToArray()
-				.FirstOrDefault(_ => string.Equals(_.AppId, id));
+				.FirstOrDefault(item => string.Equals(item.AppId, id));
 
 			return (matchingItem?.Path, matchingItem?.Title, matchingItem?.Timestamp);
 		}
@@ -126,11 +126,11 @@ namespace Plugins.CustomTitle
 				}
 			}
 
-			// Here Predicate marks entries older than three seconds for removal. ToArray copies
+			// Here IsOutdated marks entries older than three seconds for removal. ToArray copies
 			// the names first, because removing from a dictionary while enumerating it throws. For
 			// example, with now at t=10 s, an entry stamped t=6 s is before t=7 s and is removed,
 			// while one stamped t=8 s stays.
-			foreach (var oldFile in _automaticDestinationsFilesWithTimestamps.Values.Where(Predicate).Select(_ => Path.GetFileName(_.AutomaticDestination.SourceFile)).ToArray())
+			foreach (var oldFile in _automaticDestinationsFilesWithTimestamps.Values.Where(IsOutdated).Select(file => Path.GetFileName(file.AutomaticDestination.SourceFile)).ToArray())
 			{
 				_automaticDestinationsFilesWithTimestamps.Remove(oldFile);
 			}
@@ -151,8 +151,8 @@ namespace Plugins.CustomTitle
 
 			return new DirectoryInfo($@"{Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)}\Microsoft\Windows\Recent\AutomaticDestinations")
 				.GetFiles("5d696d521de238c3.automaticDestinations-ms")
-				.Select(_ => RecentFileEntry.Create(_.FullName, _.LastAccessTimeUtc))
-				.Where(Predicate)
+				.Select(file => RecentFileEntry.Create(file.FullName, file.LastAccessTimeUtc))
+				.Where(IsRecentAndNotABrowser)
 				.ToArray();
 		}
 
@@ -191,12 +191,12 @@ namespace Plugins.CustomTitle
 			return remainder == string.Empty;
 		}
 
-		private bool Predicate(AutomaticDestinationWithTimestamp file)
+		private bool IsOutdated(AutomaticDestinationWithTimestamp file)
 		{
 			return file.Timestamp < DateTime.UtcNow.Subtract(_appTimeout);
 		}
 
-		private bool Predicate(RecentFileEntry file)
+		private bool IsRecentAndNotABrowser(RecentFileEntry file)
 		{
 			if (file.AccessTime > DateTime.UtcNow.Subtract(_appTimeout))
 				return !_browserExecutableName.Contains(file.DisplayName);

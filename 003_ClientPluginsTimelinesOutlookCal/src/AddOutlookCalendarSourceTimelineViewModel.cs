@@ -118,14 +118,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             base.OnViewLoaded(isReloaded);
 
-            var folders = OutlookCalendarImporter.GetAllCalendarFolders().Select(y => new OutlookCalendarModelItem {OutlookCalendarFolder = y}).ToList();
-            OutlookCalendars = folders;
+            OutlookCalendars = OutlookCalendarImporter.GetAllCalendarFolders().Select(folder => new OutlookCalendarModelItem {OutlookCalendarFolder = folder}).ToList();
 
-            var cnt = OutlookCalendars.Count();
-            if (cnt == 1)
+            if (OutlookCalendars.Count == 1)
             {
-                var cal = OutlookCalendars[0];
-                cal.IsChecked = true;
+                OutlookCalendars[0].IsChecked = true;
             }
 
             if (State.EditedTimeline != null)
@@ -145,8 +142,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 if (string.IsNullOrEmpty(UpdateInterval) == false)
                 {
-                    int interval;
-                    if (int.TryParse(UpdateInterval, out interval) == false)
+                    if (int.TryParse(UpdateInterval, out _) == false)
                     {
                         UpdateInterval = DefaultUpdateInterval;
                     }
@@ -191,8 +187,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             try
             {
-                var calendars = OutlookCalendars.Where(y => y.IsChecked).Select(ToOutlookCalendar).ToList();
-                if (calendars.Count() == 0)
+                var calendars = OutlookCalendars.Where(calendar => calendar.IsChecked).Select(ToOutlookCalendar).ToList();
+                if (calendars.Count == 0)
                 {
                     return false;
                 }

@@ -15,9 +15,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username,string password, DateTime from, DateTime to)
         {
-            var netTcpBinding = EwsAddress;
             var clientBindingConfiguration = new BasicHttpBinding {Security = {Mode = BasicHttpSecurityMode.Transport, Transport = {ClientCredentialType = HttpClientCredentialType.Basic}}};
-            var endpointAddress = new EndpointAddress(netTcpBinding, new AddressHeader[0]);
+            var endpointAddress = new EndpointAddress(EwsAddress, new AddressHeader[0]);
             var exchangeServicePortTypeClient = new ExchangeServicePortTypeClient(clientBindingConfiguration, endpointAddress);
 
             exchangeServicePortTypeClient.ClientCredentials.UserName.UserName = username;
@@ -44,7 +43,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             }
         }
 
-        internal static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient currentAccessWeb, CalendarViewType calendarView)
+        internal static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient client, CalendarViewType calendarView)
         {
             var findItemType = new FindItemType
             {
@@ -69,7 +68,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 
             var findItemRequest = new FindItemRequest(null, null, null, null, DateTimePrecisionType.Seconds, null, findItemType);
 
-            var findItemResponse = currentAccessWeb.FindItem(findItemRequest);
+            var findItemResponse = client.FindItem(findItemRequest);
 
             if (findItemResponse.FindItemResponse1.ResponseMessages.Items[0].ResponseClass != ResponseClassType.Success)
             {

@@ -23,9 +23,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Properties
     {
       get
       {
-        if (ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan == null)
-          ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan = new ResourceManager(StringDecoder.GetString(37668), typeof (ClientPlugins.Timelines.GoogleCalendar.Properties.Resources).Assembly);
-        return ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceMan;
+        if (resourceMan == null)
+          resourceMan = new ResourceManager(StringDecoder.GetString(37668), typeof(Resources).Assembly);
+        return resourceMan;
       }
     }
 
@@ -34,11 +34,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Properties
     {
       get
       {
-        return ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture;
+        return resourceCulture;
       }
       set
       {
-        ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture = value;
+        resourceCulture = value;
       }
     }
 
@@ -46,7 +46,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Properties
     {
       get
       {
-        return (Bitmap) ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.Manager.GetObject(StringDecoder.GetString(37752), ClientPlugins.Timelines.GoogleCalendar.Properties.Resources.resourceCulture);
+        return (Bitmap) Manager.GetObject(StringDecoder.GetString(37752), resourceCulture);
       }
     }
   }

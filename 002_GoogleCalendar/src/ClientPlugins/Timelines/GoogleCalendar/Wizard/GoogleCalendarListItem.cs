@@ -88,7 +88,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
     protected void OnPropertyChanged(string propertyName)
     {
-      this.PropertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+      this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public event PropertyChangedEventHandler PropertyChanged = delegate { };

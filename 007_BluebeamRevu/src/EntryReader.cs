@@ -11,7 +11,7 @@ static class EntryReader
         uint entryCount = reader.ReadUInt32();
         return Enumerable.Range(1, (int)entryCount).Select(_ =>
         {
-            long size = reader.ReadInt64();
+            reader.ReadInt64();
             reader.ReadByte();
             return ReadEntry(reader);
         }).ToArray();
